@@ -18,6 +18,13 @@ namespace Yelper.Phone
         private bool phoneApplicationInitialized = false;
 
         public PhoneApplicationFrame RootFrame { get; private set; }
+
+        public App()
+        {
+            UnhandledException += Application_UnhandledException;
+            InitializeComponent();
+            InitializePhoneApplication();
+        }
         
         private void Application_Launching(object sender, LaunchingEventArgs e)
         {
@@ -88,6 +95,7 @@ namespace Yelper.Phone
                 return;
 
             RootFrame = new PhoneApplicationFrame();
+            RootFrame.UriMapper = Resources["UriMapper"] as System.Windows.Navigation.UriMapper;
             RootFrame.Navigated += CompleteInitializePhoneApplication;
             RootFrame.NavigationFailed += RootFrame_NavigationFailed;
 

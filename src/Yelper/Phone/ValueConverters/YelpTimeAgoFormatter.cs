@@ -19,7 +19,7 @@ namespace Yelper.Phone.ValueConverters
                 } else if (diff.TotalMinutes >= 2) {
                     return string.Format("{0:0} mins", diff.TotalMinutes);
                 } else if (diff.TotalMinutes >= 1) {
-                    return string.Format("{0:0} mins", diff.TotalMinutes);
+                    return string.Format("{0:0} min", diff.TotalMinutes);
                 } else if (diff.TotalSeconds >= 2) {
                     return string.Format("{0:0} seconds", diff.TotalSeconds);
                 } else {

@@ -1,0 +1,8 @@
+namespace Yelper.Phone
+{
+    public enum LoginStatus
+    {
+        LoggedIn,
+        LoggedOut
+    }
+}
