@@ -93,7 +93,7 @@ namespace System.Data.Services.Client
         [DataContract]
         class Feed
         {
-            [DataMember] public List<T> d;
+            [DataMember] public List<T> d { get; set; }
         }
     }
 }
