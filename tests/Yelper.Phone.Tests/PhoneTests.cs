@@ -107,12 +107,9 @@ public class PhoneTests : IDisposable
         Assert.Contains("*public timeline* | my timeline | mentions", phone.Screen);
         Assert.Contains("app bar: [new] [refresh] menu: [Sign out] [About]", phone.Screen);
         phone.Tap("my timeline");
-        var mine = phone.Screen;
-        Assert.Contains("Hello everyone", mine);
-        Assert.DoesNotContain("BOB", mine);
+        Assert.DoesNotContain("BOB", phone.WaitFor("Hello everyone"));
         phone.Tap("mentions");
-        Assert.Contains("Coffee time with @bob and @alice", phone.Screen);
-        Assert.DoesNotContain("Hello everyone", phone.Screen);
+        Assert.DoesNotContain("Hello everyone", phone.WaitFor("Coffee time with @bob and @alice"));
         Start().WaitFor("[Sign out]");
     }
 
