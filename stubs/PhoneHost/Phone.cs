@@ -55,6 +55,7 @@ public class Phone
 
     public bool Tap(string text)
     {
+        browsed.Clear();
         var targets = Targets(Page, null).ToList();
         if (Page.ApplicationBar is ApplicationBar bar)
             foreach (ApplicationBarIconButton b in bar.Buttons.Cast<object>().Concat(bar.MenuItems.Cast<object>()))
@@ -107,7 +108,6 @@ public class Phone
                 sb.AppendLine("app bar: " + string.Join(" ", bar.Buttons.Cast<ApplicationBarIconButton>().Select(Label))
                     + " menu: " + string.Join(" ", bar.MenuItems.Cast<ApplicationBarIconButton>().Select(Label)));
             foreach (var uri in browsed) sb.AppendLine("the browser opens " + uri);
-            browsed.Clear();
             return sb.ToString();
         }
     }
