@@ -207,22 +207,22 @@ namespace Microsoft.Phone.Controls
             var xaml = XamlLoader.Read(assembly, UriMapper?.MapUri(source) ?? source);
             if (xaml == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Uri = source, Exception = new InvalidOperationException("No page at " + source) });
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());
                 return false;
             }
             var page = (PhoneApplicationPage)Activator.CreateInstance(assembly.GetType((string)xaml.Root.Attribute(XamlLoader.X + "Class")));
             if (Content is PhoneApplicationPage current) backStack.Push(current);
-            Show(page, source);
+            Show(page);
             return true;
         }
 
-        public void GoBack() => Show(backStack.Pop(), null);
+        public void GoBack() => Show(backStack.Pop());
 
-        void Show(PhoneApplicationPage page, Uri source)
+        void Show(PhoneApplicationPage page)
         {
             page.NavigationService = this;
             Content = page;
-            var e = new NavigationEventArgs { Uri = source };
+            var e = new NavigationEventArgs();
             Navigated?.Invoke(this, e);
             page.NavigatedTo(e);
             page.RaiseLoaded();
@@ -232,17 +232,8 @@ namespace Microsoft.Phone.Controls
 
 namespace System.Windows.Navigation
 {
-    public class NavigationEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-    }
-
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public Uri Uri { get; internal set; }
-        public Exception Exception { get; internal set; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationEventArgs : EventArgs { }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public class UriMapping
     {

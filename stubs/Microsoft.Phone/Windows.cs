@@ -21,15 +21,15 @@ namespace System.Windows
         {
             var old = GetValue(property);
             values[property] = value;
-            if (!Equals(old, value)) property.Changed?.Invoke(this, new DependencyPropertyChangedEventArgs());
+            if (!Equals(old, value)) property.Metadata.Changed?.Invoke(this, new DependencyPropertyChangedEventArgs());
         }
     }
 
     public class DependencyProperty
     {
-        internal Action<DependencyObject, DependencyPropertyChangedEventArgs> Changed;
+        internal PropertyMetadata Metadata;
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata metadata) =>
-            new DependencyProperty { Changed = metadata.Changed };
+            new DependencyProperty { Metadata = metadata };
     }
 
     public class PropertyMetadata
