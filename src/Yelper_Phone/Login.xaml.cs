@@ -20,6 +20,12 @@ namespace Yelper_Phone
             base.OnNavigatedTo(e);
         }
 
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) {
+            Yelper.Phone.YelperStatic.App.CheckCredentialsCompleted -= new EventHandler<AsyncCompletedEventArgs>(YelperAPI_CheckCredentialsCompleted);
+
+            base.OnNavigatedFrom(e);
+        }
+
         private void Button_Click(object sender, RoutedEventArgs e) {
             ButtonLogin.IsEnabled = false;
             ProgressBar.IsIndeterminate = true;

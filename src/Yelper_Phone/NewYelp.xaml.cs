@@ -22,8 +22,15 @@ namespace Yelper_Phone
             base.OnNavigatedTo(e);
         }
 
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e) {
+            Yelper.Phone.YelperStatic.App.AddYelpCompleted -= new EventHandler<System.ComponentModel.AsyncCompletedEventArgs>(App_AddYelpCompleted);
+
+            base.OnNavigatedFrom(e);
+        }
+
         void App_AddYelpCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e) {
             Dispatcher.BeginInvoke(() => {
+                if (e.Error != null) return;
                 Yelper.Phone.YelperStatic.App.AddYelpCompleted -= new EventHandler<System.ComponentModel.AsyncCompletedEventArgs>(App_AddYelpCompleted);
                 NavigationService.GoBack();
             });

@@ -189,6 +189,8 @@ namespace Microsoft.Phone.Controls
         public ApplicationBar ApplicationBar { get; set; }
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
         internal void NavigatedTo(NavigationEventArgs e) => OnNavigatedTo(e);
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
+        internal void NavigatedFrom(NavigationEventArgs e) => OnNavigatedFrom(e);
     }
 
     public class PhoneApplicationFrame : Frame
@@ -220,9 +222,10 @@ namespace Microsoft.Phone.Controls
 
         void Show(PhoneApplicationPage page)
         {
+            var e = new NavigationEventArgs();
+            (Content as PhoneApplicationPage)?.NavigatedFrom(e);
             page.NavigationService = this;
             Content = page;
-            var e = new NavigationEventArgs();
             Navigated?.Invoke(this, e);
             page.NavigatedTo(e);
             page.RaiseLoaded();

@@ -31,17 +31,18 @@ namespace System.Data.Services.Client
         public event EventHandler<SendingRequestEventArgs> SendingRequest;
 
         public void AddObject(string entitySetName, object entity) => added.Add((entitySetName, entity));
+        public bool Detach(object entity) => added.RemoveAll(a => a.Entity == entity) > 0;
 
         public IAsyncResult BeginSaveChanges(AsyncCallback callback, object state)
         {
-            var task = Task.Run(() =>
+            var task = Task.Factory.StartNew(_ =>
             {
                 foreach (var item in added.ToList())
                 {
                     Send(item.EntitySet, "POST", s => new DataContractJsonSerializer(item.Entity.GetType()).WriteObject(s, item.Entity)).Close();
                     added.Remove(item);
                 }
-            });
+            }, state);
             task.ContinueWith(t => callback(t));
             return task;
         }

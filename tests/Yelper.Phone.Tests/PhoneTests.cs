@@ -97,6 +97,9 @@ public class PhoneTests : IDisposable
             Assert.True(checkedCredentials.Wait(20000));
             Assert.Contains("[TextBoxUsername: alice]", phone.WaitFor("(disabled)", false));
         }
+        phone.Back();
+        SignIn(remember: false);
+        Assert.Contains("*public timeline*", phone.Screen);
     }
 
     [Fact]
@@ -131,6 +134,8 @@ public class PhoneTests : IDisposable
         Start();
         SignIn(remember: false);
         phone.Tap("new");
+        phone.Back();
+        phone.Tap("new");
         Assert.Contains("new yelp\nalice\n", phone.Screen);
         phone.Type("TextBoxYelp", "Loving the #phone");
         phone.Tap("send");
@@ -138,6 +143,23 @@ public class PhoneTests : IDisposable
         phone.Tap("my timeline");
         phone.Tap("refresh");
         Assert.Contains("ALICE\n  Loving the \u03bbphone", phone.WaitFor("Loving"));
+
+        var saved = new ManualResetEventSlim();
+        YelperStatic.App.AddYelpCompleted += (s, e) => saved.Set();
+        YelperStatic.App.AddYelpAsync(new Yelper.API.Yelp { Message = "tapped twice" });
+        YelperStatic.App.AddYelpAsync(new Yelper.API.Yelp { Message = "tapped twice" });
+        Assert.True(saved.Wait(20000));
+        phone.Tap("refresh");
+        Assert.Single(phone.WaitFor("tapped twice").Split('\n'), l => l.Contains("tapped twice"));
+
+        phone.Tap("new");
+        phone.Type("TextBoxYelp", "Offline for now");
+        saved.Reset();
+        service.Stop();
+        phone.Tap("send");
+        Assert.True(saved.Wait(20000));
+        phone.Type("TextBoxYelp", "Offline for now");
+        Assert.StartsWith("new yelp", phone.Screen);
     }
 
     [Fact]

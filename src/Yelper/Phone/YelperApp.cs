@@ -278,9 +278,10 @@ namespace Yelper.Phone
 
         public void AddYelpAsync(Yelp yelp) {
             if (!isSaving) {
+                isSaving = true;
                 context.AddObject("Yelps", yelp);
 
-                YelperStatic.App.Context.BeginSaveChanges(AddYelpAsyncCallback, null);
+                YelperStatic.App.Context.BeginSaveChanges(AddYelpAsyncCallback, yelp);
             }
         }
 
@@ -289,8 +290,10 @@ namespace Yelper.Phone
                 YelperStatic.App.Context.EndSaveChanges(result);
                 OnAddYelpCompleted(null);
             } catch (Exception e) {
+                context.Detach(result.AsyncState);
                 OnAddYelpCompleted(e);
             }
+            isSaving = false;
         }
 
         protected virtual void OnAddYelpCompleted(Exception e) {
