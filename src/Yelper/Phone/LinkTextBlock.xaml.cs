@@ -26,6 +26,7 @@ namespace Yelper.Phone
             WrapPanel.Children.Clear();
 
             var textContent = this.Text;
+            if (textContent == null) return;
 
             foreach (string currentString in textContent.Split(new[] {" ", Environment.NewLine},StringSplitOptions.None))
             {

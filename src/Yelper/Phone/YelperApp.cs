@@ -108,7 +108,7 @@ namespace Yelper.Phone
                 rq.BeginGetResponse(result => {
                     try {
                         var request = (HttpWebRequest) result.AsyncState;
-                        var response = (HttpWebResponse) request.EndGetResponse(result);
+                        using var response = (HttpWebResponse) request.EndGetResponse(result);
                         if (response.StatusCode == HttpStatusCode.OK) {
                             Username = username;
                             this.password = password;

@@ -12,15 +12,15 @@ namespace Yelper.Phone.ValueConverters
 
                 if (diff.TotalHours > 24) {
                     return string.Format("{0:d MMM}", time);
-                } else if (diff.TotalHours >= 2) {
+                } else if (diff.TotalHours >= 1.5) {
                     return string.Format("{0:0} hours", diff.TotalHours);
                 } else if (diff.TotalHours >= 1) {
                     return string.Format("{0:0} hour", diff.TotalHours);
-                } else if (diff.TotalMinutes >= 2) {
+                } else if (diff.TotalMinutes >= 1.5) {
                     return string.Format("{0:0} mins", diff.TotalMinutes);
                 } else if (diff.TotalMinutes >= 1) {
                     return string.Format("{0:0} min", diff.TotalMinutes);
-                } else if (diff.TotalSeconds >= 2) {
+                } else if (diff.TotalSeconds >= 1.5) {
                     return string.Format("{0:0} seconds", diff.TotalSeconds);
                 } else {
                     return string.Format("{0:0} second", diff.TotalSeconds);
