@@ -103,7 +103,7 @@ namespace Yelper.Phone
         public void CheckCredentialsAsync(string username, string password) {
             HttpWebRequest rq;
             try {
-                rq = (HttpWebRequest)WebRequest.CreateHttp(API_LOCATION + "MyTimeline?$top=0");
+                rq = WebRequest.CreateHttp(API_LOCATION + "MyTimeline?$top=0");
                 rq.Credentials = new NetworkCredential(username, password);
                 rq.BeginGetResponse(result => {
                     try {
